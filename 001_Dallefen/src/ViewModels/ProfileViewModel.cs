@@ -137,8 +137,8 @@ namespace Dallefen.ViewModels
             {
                 // The values go into the route unescaped, so any & or = inside them would split
                 // the query.
-                await Shell.Current.GoToAsync($"{nameof(PhotoPage)}?{nameof(PhotoPageViewModel.Imagem)}={item.Imagem}&{nameof(PhotoPageViewModel.QuantityOfLikes)}={item.QuantityOfLikes}" +
-                    $"&{nameof(PhotoPageViewModel.Categoria)}={item.Categoria}&{nameof(PhotoPageViewModel.DataCriacao)}={item.DataCriacao}");
+                await Shell.Current.GoToAsync($"{nameof(PhotoPage)}?{nameof(PhotoViewModel.Imagem)}={item.Imagem}&{nameof(PhotoViewModel.QuantityOfLikes)}={item.QuantityOfLikes}" +
+                    $"&{nameof(PhotoViewModel.Categoria)}={item.Categoria}&{nameof(PhotoViewModel.DataCriacao)}={item.DataCriacao}");
             }
             // Clearing the selection lets the same post be tapped again and fire the command once
             // more.
