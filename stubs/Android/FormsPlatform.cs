@@ -18,6 +18,7 @@ namespace Xamarin.Forms
     {
         public static void Init(Android.Content.Context activity, Android.OS.Bundle bundle)
         {
+            MainThread.Begin();
             Device.PlatformServices = new PhonePlatformServices();
             Device.Info = new PhoneDeviceInfo();
             Device.SetIdiom(TargetIdiom.Phone);
@@ -44,6 +45,13 @@ namespace Xamarin.Forms
         public static DateTime LastWork { get; private set; } = DateTime.UtcNow;
         public static bool IsIdle => Volatile.Read(ref pending) == 0;
 
+        /// <summary>The app's async void methods started on the main thread and not yet finished.</summary>
+        public static int Operations => Volatile.Read(ref context.Operations);
+        static MainThreadContext context = new MainThreadContext();
+
+        /// <summary>A new app's context on the main thread, so what a former app left waiting is not counted.</summary>
+        internal static void Begin() => SynchronizationContext.SetSynchronizationContext(context = new MainThreadContext());
+
         public static void Post(Action action)
         {
             Interlocked.Increment(ref pending);
@@ -65,7 +73,7 @@ namespace Xamarin.Forms
 
         static void Loop()
         {
-            SynchronizationContext.SetSynchronizationContext(new MainThreadContext());
+            SynchronizationContext.SetSynchronizationContext(context);
             foreach (var action in queue.GetConsumingEnumerable())
             {
                 try { action(); }
@@ -77,9 +85,13 @@ namespace Xamarin.Forms
 
         class MainThreadContext : SynchronizationContext
         {
+            public int Operations;
+
             public override void Post(SendOrPostCallback d, object state) => MainThread.Post(() => d(state));
             public override void Send(SendOrPostCallback d, object state) => Run(() => { d(state); return true; });
             public override SynchronizationContext CreateCopy() => this;
+            public override void OperationStarted() => Interlocked.Increment(ref Operations);
+            public override void OperationCompleted() => Interlocked.Decrement(ref Operations);
         }
     }
 

@@ -217,7 +217,7 @@ namespace Phone
                 throw new InvalidOperationException("it is not enabled");
         }
 
-        /// <summary>Waits until the app is done: the main thread idle and no request in flight.</summary>
+        /// <summary>Waits until the app is done: the main thread idle, no request in flight, no handler running.</summary>
         public void Settle()
         {
             var deadline = DateTime.UtcNow.AddSeconds(30);
@@ -225,6 +225,9 @@ namespace Phone
             {
                 Thread.Sleep(25);
                 if (!MainThread.IsIdle || Volatile.Read(ref requests) > 0 || DateTime.UtcNow - MainThread.LastWork < Quiet)
+                    continue;
+                // The app's handlers (async void) still running, unless they wait for the user.
+                if (MainThread.Operations > 0 && alert == null && sheet == null)
                     continue;
                 if (!MainThread.Run(ShowPages))
                     return;
