@@ -226,10 +226,10 @@ namespace Phone
                 Thread.Sleep(25);
                 if (!MainThread.IsIdle || Volatile.Read(ref requests) > 0 || DateTime.UtcNow - MainThread.LastWork < Quiet)
                     continue;
-                // The app's handlers (async void) still running, unless they wait for the user.
-                if (MainThread.Operations > 0 && alert == null && sheet == null)
+                if (MainThread.Run(ShowPages))
                     continue;
-                if (!MainThread.Run(ShowPages))
+                // Done unless the app's handlers (async void) still run without waiting for the user.
+                if (MainThread.Operations == 0 || alert != null || sheet != null)
                     return;
             }
         }
