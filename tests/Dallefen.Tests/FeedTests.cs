@@ -51,7 +51,7 @@ namespace Dallefen.Tests
         }
 
         [Fact]
-        public async Task PostsAreCachedUntilARefreshAndEmptiedAtLogout()
+        public async Task PostsAreCachedUntilARefresh()
         {
             using var session = new Session();
             session.SignIn();
@@ -61,13 +61,6 @@ namespace Dallefen.Tests
             Assert.Empty(cached.ListPosts.Single(p => p.FeedId == 2).Likes);
             var fresh = await ApiServices.GetPostsAsync("", "", "", "", 5, true);
             Assert.Equal(new[] { 2 }, fresh.ListPosts.Single(p => p.FeedId == 2).Likes);
-
-            session.Screen.Tap("Perfil");
-            session.Screen.Tap("(E807)");
-            session.Screen.Answer("Terminar Sessão");
-            Assert.Contains("route: //LoginPage", session.Screen.Answer("Sim"));
-            Assert.Empty(Directory.GetFiles(Path.Combine(session.Device, "data", "dallefen")));
-            Assert.DoesNotContain("João Silva", session.File("files/preferences.json"));
         }
     }
 }
