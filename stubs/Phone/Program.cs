@@ -17,7 +17,7 @@ namespace Phone
                 if (line.Trim().Length == 0)
                     continue;
                 try { Console.WriteLine(screen.Do(line)); }
-                catch (Exception ex) { Console.WriteLine("! " + ex.GetBaseException()); }
+                catch (Exception ex) { Console.WriteLine("! " + ex.GetBaseException().Message); }
             }
         }
     }
