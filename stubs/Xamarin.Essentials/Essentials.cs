@@ -168,14 +168,6 @@ namespace Xamarin.Essentials
 
     public class SmsMessage
     {
-        public SmsMessage() { }
-        public SmsMessage(string body, string recipient)
-        {
-            Body = body;
-            if (!string.IsNullOrWhiteSpace(recipient))
-                Recipients.Add(recipient);
-        }
-
         public SmsMessage(string body, IEnumerable<string> recipients)
         {
             Body = body;
@@ -201,14 +193,6 @@ namespace Xamarin.Essentials
 
     public class EmailMessage
     {
-        public EmailMessage() { }
-        public EmailMessage(string subject, string body, params string[] to)
-        {
-            Subject = subject;
-            Body = body;
-            To = to?.ToList() ?? new List<string>();
-        }
-
         public string Subject { get; set; }
         public string Body { get; set; }
         public List<string> To { get; set; } = new List<string>();
@@ -271,20 +255,14 @@ namespace Xamarin.Essentials
 
     public class FeatureNotSupportedException : NotSupportedException
     {
-        public FeatureNotSupportedException() { }
-        public FeatureNotSupportedException(string message) : base(message) { }
-        public FeatureNotSupportedException(string message, Exception innerException) : base(message, innerException) { }
     }
 
     public class FeatureNotEnabledException : InvalidOperationException
     {
-        public FeatureNotEnabledException() { }
         public FeatureNotEnabledException(string message) : base(message) { }
-        public FeatureNotEnabledException(string message, Exception innerException) : base(message, innerException) { }
     }
 
     public class PermissionException : UnauthorizedAccessException
     {
-        public PermissionException(string message) : base(message) { }
     }
 }
