@@ -1,5 +1,5 @@
 // Stands in for Mono.Android, the Android API as Xamarin binds it: only the members that the head,
-// Xamarin.Essentials, the toolkit's toast and Plugin.Media call. The phone is a folder on this
+// Xamarin.Essentials, the toolkit's toast, Plugin.Media and the phone call. The phone is a folder on this
 // machine, the setting DALLEFEN_DEVICE; what it is asked to open or toast goes to Phone.Log.
 using System;
 using System.Collections.Generic;
@@ -49,8 +49,6 @@ namespace Java.IO
         public File(string path) { AbsolutePath = path; }
         public File(File dir, string name) : this(System.IO.Path.Combine(dir.AbsolutePath, name)) { }
         public string AbsolutePath { get; }
-        public string Path => AbsolutePath;
-        public bool Exists() => System.IO.File.Exists(AbsolutePath) || Directory.Exists(AbsolutePath);
         public bool Mkdirs() { Directory.CreateDirectory(AbsolutePath); return true; }
     }
 }
@@ -62,7 +60,6 @@ namespace Android.Net
         readonly string text;
         Uri(string text) { this.text = text; }
         public static Uri Parse(string uriString) => new Uri(uriString);
-        public static Uri FromFile(Java.IO.File file) => new Uri("file://" + file.AbsolutePath);
         public override string ToString() => text;
     }
 }
@@ -111,7 +108,6 @@ namespace Android.Content
         public const string ActionView = "android.intent.action.VIEW";
         public const string ActionDial = "android.intent.action.DIAL";
         public const string ActionSendto = "android.intent.action.SENDTO";
-        public const string ActionMediaScannerScanFile = "android.intent.action.MEDIA_SCANNER_SCAN_FILE";
         public const string ExtraSubject = "android.intent.extra.SUBJECT";
         public const string ExtraText = "android.intent.extra.TEXT";
 
@@ -137,14 +133,12 @@ namespace Android.Content
     public class Context
     {
         public virtual Java.IO.File FilesDir => Android.Runtime.Phone.Dir("files");
-        public virtual Java.IO.File CacheDir => Android.Runtime.Phone.Dir("cache");
         public virtual string PackageName => PackageManager.GetPackageInfo(null, 0).PackageName;
         public virtual Android.Content.PM.PackageManager PackageManager { get; } = new Android.Content.PM.PackageManager();
 
         /// <summary>The phone opens another app for the intent; here it is written to the phone's log.</summary>
         public virtual void StartActivity(Intent intent) => Android.Runtime.Phone.Log.Add("opened: " + intent);
 
-        public virtual void SendBroadcast(Intent intent) => Android.Runtime.Phone.Log.Add("broadcast: " + intent);
     }
 }
 
@@ -174,8 +168,6 @@ namespace Android.App
     public sealed class ActivityAttribute : Attribute
     {
         public string Label { get; set; }
-        public string Icon { get; set; }
-        public string Theme { get; set; }
         public bool MainLauncher { get; set; }
         public Android.Content.PM.ConfigChanges ConfigurationChanges { get; set; }
     }
