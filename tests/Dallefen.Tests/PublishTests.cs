@@ -48,6 +48,14 @@ namespace Dallefen.Tests
             Assert.Contains("toast: Publicado com sucesso", screen);
             Assert.Contains($"{DateTime.Now:dd/MM/yyyy}\n    Embarcações\n    image: {session.Api}images/post4.jpg", screen);
             Assert.Contains("\"Categoria\":\"Embarcações\"", session.Get("posts?feedId=4&idSubCat=6&userId=1"));
+
+            // A second photo in the same session must show at the top of the Feed too.
+            Publish(session, "Galeria", "barco.jpg");
+            session.Screen.Pick("Escolha a categoria", "Paisagem");
+            screen = session.Screen.Tap("9");
+            Assert.Contains("toast: Publicado com sucesso", screen);
+            Assert.Contains($"{DateTime.Now:dd/MM/yyyy}\n    Paisagem\n    image: {session.Api}images/post5.jpg", screen);
+            Assert.True(screen.IndexOf("post5.jpg") < screen.IndexOf("post4.jpg"), screen);
         }
 
         [Fact]

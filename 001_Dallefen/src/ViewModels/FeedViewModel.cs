@@ -272,9 +272,8 @@ namespace Dallefen.ViewModels
             get => forceRefresh;
             set
             {
-                // Only a change of value counts, so passing true twice in a row reloads once
-                // unless something sets it back to false in between.
-                if (forceRefresh != value)
+                // Each true reloads, as the Feed tab's view model lives on between publishes.
+                if (forceRefresh != value || value)
                 {
                     forceRefresh = value;
                     if (forceRefresh)
