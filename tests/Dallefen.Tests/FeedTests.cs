@@ -40,6 +40,18 @@ namespace Dallefen.Tests
         }
 
         [Fact]
+        public void FeedAsksForTheCategoriesTheStartCouldNotLoad()
+        {
+            using var session = new Session(serverUp: false);
+            session.Launch().Answer("OK");
+            session.StartServer();
+            session.Screen.Type("NIF", "123456789");
+            session.Screen.Type("Senha", "Senha1234");
+            Assert.DoesNotContain("alert", session.Screen.Tap("Entrar"));
+            Assert.Contains("sheet \"Filtro\": [Todos][Pesca][Paisagem][Embarcações][Cancelar]", session.Screen.Tap("(E808)"));
+        }
+
+        [Fact]
         public void PullToRefreshBringsNewPostsFromTheServer()
         {
             using var session = new Session();

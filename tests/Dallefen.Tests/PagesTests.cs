@@ -29,8 +29,12 @@ namespace Dallefen.Tests
             Assert.Contains("route: //InformationPage/NewsPage", screen);
             Assert.Contains("02/12/2026", screen);
             Assert.Contains("route: //InformationPage\n", session.Screen.Tap("Voltar"));
+            Assert.Contains("Coletes & balsas salva-vidas passam", session.Screen.Select("Novas regras de segurança a bordo"));
+            session.Screen.Tap("Voltar");
 
             Assert.Contains("Concurso Mar dos Açores", session.Screen.Tap("Concursos"));
+            Assert.Contains("Aberto a todos os associados & familiares. As fotografias", session.Screen.Select("Concurso Mar dos Açores"));
+            session.Screen.Tap("Voltar");
             screen = session.Screen.Select("Concurso de Fotografia Marítima 2026");
             Assert.Contains("route: //InformationPage/ContestPage", screen);
             Assert.Contains("Regulamento\nCada associado pode publicar", screen);

@@ -36,6 +36,11 @@ namespace Dallefen.Tests
             Assert.DoesNotContain("post1.png", screen);
             Assert.DoesNotContain("\"FeedId\":1", session.Get("posts"));
 
+            session.StopServer();
+            session.Screen.Select("post2.png");
+            Assert.Contains("alert \"Erro\": Por favor tente mais tarde. [OK]", session.Screen.Answer("Sim"));
+            Assert.Contains("post2.png", session.Screen.Answer("OK"));
+
             Assert.DoesNotContain("button \"Guardar\"", session.Screen.Tap("Guardar"));
         }
 

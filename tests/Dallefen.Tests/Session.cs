@@ -14,7 +14,7 @@ namespace Dallefen.Tests
     public sealed class Session : IDisposable
     {
         static readonly HttpClient http = new HttpClient();
-        readonly Process server;
+        Process server;
 
         public string Device { get; } = Directory.CreateTempSubdirectory("dallefen-phone").FullName;
         public string Api { get; }
@@ -29,9 +29,12 @@ namespace Dallefen.Tests
             Environment.SetEnvironmentVariable("DALLEFEN_API", Api);
             Environment.SetEnvironmentVariable("DALLEFEN_DEVICE", Device);
             Environment.SetEnvironmentVariable("DALLEFEN_LOCATION", null);
-            if (!serverUp)
-                return;
+            if (serverUp)
+                StartServer();
+        }
 
+        public void StartServer()
+        {
             // tests/Dallefen.Tests/bin/<configuration>/net10.0 -> stubs/DallefenApi/bin/<configuration>/net10.0
             var bin = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd('/'));
             var root = bin.Parent.Parent.Parent.Parent.Parent.FullName;
@@ -63,10 +66,15 @@ namespace Dallefen.Tests
 
         public string File(string path) => System.IO.File.Exists(Path.Combine(Device, path)) ? System.IO.File.ReadAllText(Path.Combine(Device, path)) : "";
 
-        public void Dispose()
+        public void StopServer()
         {
             server?.Kill();
             server?.WaitForExit();
+        }
+
+        public void Dispose()
+        {
+            StopServer();
             Directory.Delete(Device, true);
         }
     }

@@ -75,11 +75,9 @@ namespace Dallefen.Tests
             Assert.Contains("route: //FeedPage", session.Screen.Tap("Alterar"));
             Assert.Contains("\"success\"", session.Post("login", ("nif", "987654321"), ("password", "mar2027abc")));
 
-            // The new password was left in plain preferences: the next start moves it to secure storage.
-            Assert.Contains("mar2027abc", session.File("files/preferences.json"));
-            Assert.Contains("route: //FeedPage", session.Launch().Render());
             Assert.DoesNotContain("mar2027abc", session.File("files/preferences.json"));
             Assert.Contains("mar2027abc", session.File("files/secure-storage.json"));
+            Assert.Contains("route: //FeedPage", session.Launch().Render());
         }
 
         [Fact]

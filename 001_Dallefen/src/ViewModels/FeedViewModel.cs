@@ -83,12 +83,12 @@ namespace Dallefen.ViewModels
             {
                 var resultFeed = await ApiServices.GetPostsAsync("", "", "", "", 5, forceRefresh);
 
-                // Replaced before the status check, so a failed response still becomes the source
-                // list that the filter later works from.
-                OriginalListPosts = resultFeed.ListPosts;
-
                 if (string.Equals(resultFeed.Status, "success"))
                 {
+                    // Replaced only on success, so a failed response leaves the source list that
+                    // the filter works from.
+                    OriginalListPosts = resultFeed.ListPosts;
+
                     // Without a forced refresh the posts are appended, so calling OnLoad twice
                     // without force duplicates the visible items.
                     if (forceRefresh)
@@ -106,7 +106,16 @@ namespace Dallefen.ViewModels
                     await Shell.Current.DisplayAlert("Erro", resultFeed.Message, "OK");
                 }
 
-                var categories = ((App)Application.Current).ListCategory.Select(s => s.NomeCat).ToList();
+                // The categories of App.OnStart may not have arrived yet, or have failed: they are
+                // asked for here then.
+                if (((App)Application.Current).ListCategory == null)
+                {
+                    var resultCategories = await ApiServices.GetCategoriesAsync();
+                    if (string.Equals(resultCategories.Status, "success"))
+                        ((App)Application.Current).ListCategory = new ObservableCollection<Category>(resultCategories.ListCategory);
+                }
+
+                var categories = (((App)Application.Current).ListCategory ?? new ObservableCollection<Category>()).Select(s => s.NomeCat).ToList();
 
                 categories.Insert(0, "Todos");
                 ArrayCategories = categories.ToArray();

@@ -6,6 +6,7 @@ using Dallefen.Services;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Net;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -135,7 +136,7 @@ namespace Dallefen.ViewModels
             if (item == null)
                 return;
 
-            await Shell.Current.GoToAsync($"NewsPage?Imagem={item.Imagem}&DataCriacao={item.DataCriacao}&Descricao={item.Descricao}");
+            await Shell.Current.GoToAsync($"NewsPage?Imagem={WebUtility.UrlEncode(item.Imagem)}&DataCriacao={WebUtility.UrlEncode(item.DataCriacao)}&Descricao={WebUtility.UrlEncode(item.Descricao)}");
             SelectedNews = null;
         }
 
@@ -151,7 +152,7 @@ namespace Dallefen.ViewModels
             if (item == null)
                 return;
 
-            await Shell.Current.GoToAsync($"ContestPage?Imagem={item.Imagem}&Descricao={item.Descricao}&Regulamento={item.Regulamento}");
+            await Shell.Current.GoToAsync($"ContestPage?Imagem={WebUtility.UrlEncode(item.Imagem)}&Descricao={WebUtility.UrlEncode(item.Descricao)}&Regulamento={WebUtility.UrlEncode(item.Regulamento)}");
             SelectedContest = null;
         }
 

@@ -46,7 +46,7 @@ namespace Dallefen.ViewModels
             SelectedSubCategory = new SubCategory();
             // Copies the category list held by App into a new collection, so adding to or removing
             // from ListCategory does not change App's list.
-            ListCategory = new ObservableCollection<Category>(((App)Application.Current).ListCategory);
+            ListCategory = new ObservableCollection<Category>(((App)Application.Current).ListCategory ?? new ObservableCollection<Category>());
             PostCommand = new Command(OnPostClicked);
             PhotoCommand = new Command(async () => await TakePhotoAsync());
 
@@ -185,6 +185,7 @@ namespace Dallefen.ViewModels
 
         async Task PickPhotoAsync()
         {
+            MediaFile file = null;
             try
             {
                 await CrossMedia.Current.Initialize();
@@ -194,7 +195,7 @@ namespace Dallefen.ViewModels
                     await Shell.Current.DisplayAlert("No Pick Foto", ":( ", "OK");
                     return;
                 }
-                var file = await CrossMedia.Current.PickPhotoAsync(new PickMediaOptions
+                file = await CrossMedia.Current.PickPhotoAsync(new PickMediaOptions
                 {
                     MaxWidthHeight = 1280,
                     PhotoSize = PhotoSize.MaxWidthHeight
@@ -216,13 +217,16 @@ namespace Dallefen.ViewModels
                     // 8.6 becomes -8.6; the latitude is used as it is.
                     Longitude = latitudeL.ToFloat() * -1;
                 }
-                // Dispose is reached only when nothing above throws.
-                file.Dispose();
             }
             catch (Exception ex)
             {
                 await Shell.Current.DisplayAlert("Erro", ex.Message, "OK");
                 Crashes.TrackError(ex, new Dictionary<string, string> { { "PostViewModel>OnPostClicked", ex.StackTrace } });
+            }
+            finally
+            {
+                // Disposed whether or not reading the photo's tags throws.
+                file?.Dispose();
             }
         }
 

@@ -5,6 +5,7 @@ using Dallefen.Views;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Net;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Microsoft.AppCenter.Analytics;
@@ -114,31 +115,38 @@ namespace Dallefen.ViewModels
             if (item == null)
                 return;
 
-            // In edit mode a tap asks to remove the photo; otherwise it opens the photo page.
-            if (IsEditing)
+            try
             {
-                if (await Shell.Current.DisplayAlert("Editar", "Deseja remover esta fotografia?", "Sim", "Não"))
+                // In edit mode a tap asks to remove the photo; otherwise it opens the photo page.
+                if (IsEditing)
                 {
-                    Result result = await ApiServices.RemovePhotoAsync(item.FeedId.ToString(), User.UserId.ToString());
+                    if (await Shell.Current.DisplayAlert("Editar", "Deseja remover esta fotografia?", "Sim", "Não"))
+                    {
+                        Result result = await ApiServices.RemovePhotoAsync(item.FeedId.ToString(), User.UserId.ToString());
 
-                    if (string.Equals(result.Status, "success"))
-                    {
-                        // The post is removed from the list only after the server reports success,
-                        // so on failure the list still matches the server.
-                        ListPosts.Remove(item);
-                    }
-                    else
-                    {
-                        await Shell.Current.DisplayAlert("Erro", result.Message, "OK");
+                        if (string.Equals(result.Status, "success"))
+                        {
+                            // The post is removed from the list only after the server reports success,
+                            // so on failure the list still matches the server.
+                            ListPosts.Remove(item);
+                        }
+                        else
+                        {
+                            await Shell.Current.DisplayAlert("Erro", result.Message, "OK");
+                        }
                     }
                 }
+                else
+                {
+                    // The values are escaped, so an & or = inside them can't split the query.
+                    await Shell.Current.GoToAsync($"{nameof(PhotoPage)}?{nameof(PhotoViewModel.Imagem)}={WebUtility.UrlEncode(item.Imagem)}&{nameof(PhotoViewModel.QuantityOfLikes)}={item.QuantityOfLikes}" +
+                        $"&{nameof(PhotoViewModel.Categoria)}={WebUtility.UrlEncode(item.Categoria)}&{nameof(PhotoViewModel.DataCriacao)}={WebUtility.UrlEncode(item.DataCriacao)}");
+                }
             }
-            else
+            catch (Exception ex)
             {
-                // The values go into the route unescaped, so any & or = inside them would split
-                // the query.
-                await Shell.Current.GoToAsync($"{nameof(PhotoPage)}?{nameof(PhotoViewModel.Imagem)}={item.Imagem}&{nameof(PhotoViewModel.QuantityOfLikes)}={item.QuantityOfLikes}" +
-                    $"&{nameof(PhotoViewModel.Categoria)}={item.Categoria}&{nameof(PhotoViewModel.DataCriacao)}={item.DataCriacao}");
+                await Shell.Current.DisplayAlert("Erro", "Por favor tente mais tarde.", "OK");
+                Crashes.TrackError(ex, new Dictionary<string, string> { { "ProfileViewModel>OnItemSelected", ex.StackTrace } });
             }
             // Clearing the selection lets the same post be tapped again and fire the command once
             // more.

@@ -89,7 +89,7 @@ namespace Dallefen.ViewModels
                 if (string.Equals(result.Status, "success"))
                 {
                     await Shell.Current.GoToAsync("//FeedPage");
-                    Preferences.Set("Password", Password);
+                    await SecureStorage.SetAsync("Password", Password);
                 }
                 else
                 {
