@@ -1,5 +1,5 @@
 // Stands in for the Dallefen server, which can't be had here: an in-memory API answering the
-// requests of 001_Dallefen/src/Services/ApiServices.cs, seeded from seed.json beside the dll.
+// requests of Dallefen/Services/ApiServices.cs, seeded from seed.json beside the dll.
 using System.Globalization;
 using System.Text.Encodings.Web;
 using System.Text.Json;
