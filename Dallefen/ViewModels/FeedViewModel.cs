@@ -154,11 +154,11 @@ namespace Dallefen.ViewModels
                 // liking user.
                 int UserId = Preferences.Get("UserId", default(int));
 
-                var resultast = await ApiServices.LikeAsync(item.FeedId.ToString(), UserId.ToString());
+                var resultLike = await ApiServices.LikeAsync(item.FeedId.ToString(), UserId.ToString());
 
                 // The like is toggled locally only after the server reports success, so the UI
                 // mirrors the server state.
-                if (string.Equals(resultast.Status, "success"))
+                if (string.Equals(resultLike.Status, "success"))
                 {
                     if (item.Likes.Contains(UserId))
                     {
@@ -175,7 +175,7 @@ namespace Dallefen.ViewModels
                 }
                 else
                 {
-                    await Shell.Current.DisplayAlert("Erro", resultast.Message, "OK");
+                    await Shell.Current.DisplayAlert("Erro", resultLike.Message, "OK");
                 }
             }
             catch (Exception ex)
@@ -199,9 +199,7 @@ namespace Dallefen.ViewModels
             IsBusy = true;
             try
             {
-                var action = await Shell.Current.DisplayActionSheet("Filtro", "Cancelar", null, ArrayCategories);
-
-                var choosedCategory = action;
+                var choosedCategory = await Shell.Current.DisplayActionSheet("Filtro", "Cancelar", null, ArrayCategories);
 
                 // A dismissed sheet can return null, and tapping cancel returns the cancel text;
                 // both leave the list unchanged.

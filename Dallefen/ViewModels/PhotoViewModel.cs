@@ -46,14 +46,11 @@ namespace Dallefen.ViewModels
             set => SetProperty(ref quantityOfLikes, value);
         }
 
-        /// <summary>
-        /// The backing field is named descricao, but it stores the Categoria query value.
-        /// </summary>
-        private string descricao;
+        private string categoria;
         public string Categoria
         {
-            get => descricao;
-            set => SetProperty(ref descricao, value);
+            get => categoria;
+            set => SetProperty(ref categoria, value);
         }
 
         private string dataCriacao;

@@ -206,16 +206,16 @@ namespace Dallefen.ViewModels
                 PhotoPath = file.Path;
 
                 ImageFile foto = await ImageFile.FromFileAsync(file.Path);
-                GPSLatitudeLongitude latitudeD = foto.Properties.Get<GPSLatitudeLongitude>(ExifTag.GPSLatitude);
-                GPSLatitudeLongitude latitudeL = foto.Properties.Get<GPSLatitudeLongitude>(ExifTag.GPSLongitude);
+                GPSLatitudeLongitude gpsLatitude = foto.Properties.Get<GPSLatitudeLongitude>(ExifTag.GPSLatitude);
+                GPSLatitudeLongitude gpsLongitude = foto.Properties.Get<GPSLatitudeLongitude>(ExifTag.GPSLongitude);
                 // Coordinates are replaced only when the photo has both GPS tags; otherwise the
                 // values from an earlier photo or fix stay, or 0 if there were none.
-                if (latitudeD != null && latitudeL != null)
+                if (gpsLatitude != null && gpsLongitude != null)
                 {
-                    Latitude = latitudeD.ToFloat();
+                    Latitude = gpsLatitude.ToFloat();
                     // The longitude read from the tag is always negated, so a stored magnitude of
                     // 8.6 becomes -8.6; the latitude is used as it is.
-                    Longitude = latitudeL.ToFloat() * -1;
+                    Longitude = gpsLongitude.ToFloat() * -1;
                 }
             }
             catch (Exception ex)
