@@ -2,7 +2,7 @@ using Dallefen.Services;
 
 namespace Dallefen.Tests
 {
-    /// <summary>Job 6: the feed, its refresh, its filter and likes, and the posts cache under it.</summary>
+    /// <summary>The feed, its refresh, its filter and likes, and the posts cache under it.</summary>
     public class FeedTests
     {
         [Fact]

@@ -1,6 +1,6 @@
 namespace Dallefen.Tests
 {
-    /// <summary>Jobs 5, 8 and 10: help, information and settings.</summary>
+    /// <summary>Help, information and settings.</summary>
     public class PagesTests
     {
         [Fact]

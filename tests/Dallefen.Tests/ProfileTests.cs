@@ -2,7 +2,7 @@ using Dallefen.Services;
 
 namespace Dallefen.Tests
 {
-    /// <summary>Job 9: the profile, its photos, their removal, and logout.</summary>
+    /// <summary>The profile, its photos, their removal, and logout.</summary>
     public class ProfileTests
     {
         [Fact]

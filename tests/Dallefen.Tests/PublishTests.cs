@@ -3,7 +3,7 @@ using Xamarin.Forms;
 
 namespace Dallefen.Tests
 {
-    /// <summary>Job 7: publishing a photo from the camera or the gallery, and its error paths.</summary>
+    /// <summary>Publishing a photo from the camera or the gallery, and its error paths.</summary>
     public class PublishTests
     {
         /// <summary>A JPEG holding only an Exif GPS position: 37°44'24" N, 25°40'12" W.</summary>

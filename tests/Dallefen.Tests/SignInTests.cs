@@ -1,6 +1,6 @@
 namespace Dallefen.Tests
 {
-    /// <summary>Jobs 1 to 4: start, sign in, automatic sign-in, temporary password.</summary>
+    /// <summary>Start, sign in, automatic sign-in, temporary password.</summary>
     public class SignInTests
     {
         [Fact]
